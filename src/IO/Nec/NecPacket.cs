@@ -1,0 +1,10 @@
+using log4net;
+
+namespace MelbeMex.Sys.IO.Nec
+{
+    /// <summary>
+    /// Set handled to true to mark the packet as consumed by this handler.
+    /// </summary>
+    public delegate void PacketHandler(NECPacket necPacket, ref bool handled);
+
+}

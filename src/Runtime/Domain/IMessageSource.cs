@@ -1,0 +1,10 @@
+namespace MelbeMex.Sys.Runtime.Domain
+{
+    /// <summary>
+    /// Raises MessageOut to publish messages as plain objects.
+    /// </summary>
+    public interface IMessageSource
+    {
+        event MessageDelegate MessageOut;
+    }
+}
