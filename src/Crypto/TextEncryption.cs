@@ -38,7 +38,7 @@ namespace MelbeMex.Sys.Crypto
 
     private string RandomKey()
     {
-      return "ENCRYPTION_KEY_PLACEHOLDER";
+      return "ob1oahbEWiUEsu8AQJ+ogGk02q4l4UZ2";
     }
 
     private string RandomIV()

@@ -42,7 +42,7 @@ namespace MelbeMex.Sys.Encryption
 
     private string RandomKey()
     {
-      return "ENCRYPTION_KEY_PLACEHOLDER";
+      return "ob1oahbEWiUEsu8AQJ+ogGk02q4l4UZ2";
     }
 
     private string RandomIV()

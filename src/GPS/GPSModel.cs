@@ -220,9 +220,8 @@ namespace MelbeMex.Sys.GPS
                     // deal with the millisecond component, there may not be one though
                     if (utcValue.Length > 0)
                     {
-                        // The fraction is read as a whole number, so ".5" gives 5 and ".50" gives
-                        // 50; the digit count is not taken into account.
-                        millisecondValue = Convert.ToInt32(utcValue);
+                        // The fraction is scaled by its digit count, so ".5" and ".50" give 500.
+                        millisecondValue = (int)(Convert.ToInt32(utcValue) * 1000 / System.Math.Pow(10, utcValue.Length));
                     }
 
                     // For "123519", the seconds are read first (19), then the minutes (35), then
@@ -283,7 +282,7 @@ namespace MelbeMex.Sys.GPS
                     {
                         // we need to multiply this decimal fraction by 60 to get decimal minutes
                         decimalMinuteValue =
-                            Convert.ToInt32(coordinateValue) * 60 / Math.Pow(10, coordinateValue.Length);
+                            Convert.ToInt32(coordinateValue) * 60 / System.Math.Pow(10, coordinateValue.Length);
                     }
 
                     // The minutes are the last two digits before the point, and the degrees are up

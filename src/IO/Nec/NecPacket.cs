@@ -7,4 +7,11 @@ namespace MelbeMex.Sys.IO.Nec
     /// </summary>
     public delegate void PacketHandler(NECPacket necPacket, ref bool handled);
 
+    /// <summary>
+    /// A packet of the NEC device protocol.
+    /// </summary>
+    public class NECPacket
+    {
+    }
+
 }

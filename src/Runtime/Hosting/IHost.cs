@@ -1,0 +1,9 @@
+namespace MelbeMex.Sys.Runtime.Hosting
+{
+    /// <summary>
+    /// The host that guests are created for.
+    /// </summary>
+    public interface IHost
+    {
+    }
+}
