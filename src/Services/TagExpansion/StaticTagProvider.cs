@@ -75,9 +75,8 @@ namespace MelbeMex.Sys.Services.TagExpansion
 				foreach (XmlNode node in nodeList)
 				{
 					string name = node.Attributes.GetNamedItem("Name").Value;
-					// InnerXml keeps markup and entity escapes as written, so "a &amp; b" stays
-					// escaped.
-					_strings.Add(name, node.InnerXml);
+					// InnerText undoes entity escapes, so "a &amp; b" gives "a & b".
+					_strings.Add(name, node.InnerText);
 				}
 			}
 		}
