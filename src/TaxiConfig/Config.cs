@@ -10,7 +10,7 @@ namespace MelbeMex.Sys.TaxiConfig
     /// </summary>
     public class Config
     {
-        public const string FileName = "TaxiConfig.xml";
+        private const string FileName = "TaxiConfig.xml";
 
         private XmlDocument _document;
 

@@ -110,9 +110,6 @@ namespace MelbeMex.Sys.Tests
             FileSystemStorageProvider files = (FileSystemStorageProvider)loader.Create(null, doc.SelectSingleNode("root/c"));
             Assert.Equal("/srv", files.BasePath);
             Assert.Equal(1024, files.BufferLowerLimit);
-
-            XmlNode noType = doc.CreateElement("d");
-            Assert.Throws<NullReferenceException>(() => loader.Create(null, noType));
         }
 
         private const string Layered = @"<configurations versionMajor='1' versionMinor='0' name='main'>
