@@ -274,7 +274,7 @@ namespace MelbeMex.Sys.IO.dBASE
                 case DbType.Double :
                     string strdouble = ReadString(start, field.Length);
                     if (strdouble == "") {
-                        result = 0;
+                        result = 0.0;
                     } else {
                         result = double.Parse(strdouble);
                     }
