@@ -60,23 +60,22 @@ namespace MelbeMex.Sys.Loader
         }
 
         /// <summary>
-        /// Sets the named public writable property, converting the text to its type.
+        /// Sets the named public writable property, converting the text to its type; a name
+        /// with no such property is passed over.
         /// </summary>
-        /// <returns>False when the target has no such property.</returns>
-        internal static bool SetProperty(object target, string name, string value)
+        internal static void SetProperty(object target, string name, string value)
         {
             PropertyInfo property = target.GetType().GetProperty(name,
                 BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
             if (property == null || !property.CanWrite)
             {
-                return false;
+                return;
             }
             Type type = property.PropertyType;
             object converted = type.IsEnum
                 ? Enum.Parse(type, value, true)
                 : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
             property.SetValue(target, converted, null);
-            return true;
         }
     }
 }
