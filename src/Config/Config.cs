@@ -893,7 +893,7 @@ namespace MelbeMex.Sys.Config
             {
                 switch (configurationsElm.Name)
                 {
-                    case "configuration":
+                    case "configurations":
                         loadFromConfigurations(configurationsElm);
                         break;
                 }

@@ -78,7 +78,8 @@ namespace MelbeMex.Sys.Services
 
         /// <summary>
         /// Takes the name, sets properties from the section's key-values, and adds a provider
-        /// for each sub-section, made from its type value and initialised with its key.
+        /// for each sub-section, made from its type value and initialised with its key; an
+        /// IConfigurable provider is then configured from the sub-section's custom node.
         /// </summary>
         public virtual void Initialise(string name, IConfigSection configSection)
         {
@@ -88,6 +89,10 @@ namespace MelbeMex.Sys.Services
             {
                 IProvider provider = (IProvider)providerSection.CreateInstance("type");
                 provider.Initialise(providerSection.Key, providerSection);
+                if (provider is IConfigurable && providerSection.CustomNode != null)
+                {
+                    ((IConfigurable)provider).Configure(this, null, null, providerSection.CustomNode);
+                }
                 AddProvider(provider);
             }
         }

@@ -159,6 +159,13 @@ namespace MelbeMex.Sys.Tests
             Assert.Equal("2", settings.GetConfigSection("zones", true).GetConfigSection("A")["n", "0"]);
             Assert.IsType<FileSystemStorageProvider>(settings.CreateInstance("type"));
             Assert.Equal(Path.Combine(Win32.GetBaseDirectory(), "logs/taxi.log"), settings.GetFileName("Log", null));
+
+            XmlDocument merged = new XmlDocument();
+            merged.LoadXml("<configurations><configuration><add key='Meter' value='on' /></configuration>" +
+                "<configuration environment='live'><add key='Depot' value='Merged' /></configuration></configurations>");
+            settings.Merge(merged.DocumentElement);
+            Assert.Equal("on", settings["Meter", "none"]);
+            Assert.Equal("Test", settings["Depot", "none"]);
         }
 
         [Fact]

@@ -24,6 +24,10 @@ namespace MelbeMex.Sys.Tests
     <add key='DefaultProvider' value='Static' />
     <section key='Static'><add key='type' value='MelbeMex.Sys.Services.TagExpansion.StaticTagProvider' /></section>
     <section key='Taxi'><add key='type' value='MelbeMex.Sys.TaxiConfig.TaxiConfigTagProvider' /></section>
+    <section key='Fleet'>
+      <add key='type' value='MelbeMex.Sys.Services.TagExpansion.StaticTagProvider' />
+      <custom><String Name='BaseName'>Depot North</String><NetworkEndPoint Name='Backup' IPAddress='127.0.0.1' Port='9000' /></custom>
+    </section>
   </section>
   <section key='StorageService'>
     <add key='type' value='MelbeMex.Sys.Services.Storage.StorageService' />
@@ -87,6 +91,8 @@ namespace MelbeMex.Sys.Tests
             Assert.Equal("Static", Service("TagExpansionService").DefaultProvider);
             Assert.Equal("Xml", ((XmlTimezoneProvider)Service("TimezoneService").GetProvider("Xml")).Name);
             Assert.Null(storage.GetProvider("Nope"));
+            Assert.Equal("Depot North", TagExpansionService.GetTagExpansionService().GetString("@Fleet:BaseName"));
+            Assert.Equal(9000, TagExpansionService.GetTagExpansionService().GetNetworkEndPoint("@Fleet:Backup").Port);
         }
 
         [Fact]
