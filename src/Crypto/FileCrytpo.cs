@@ -75,7 +75,7 @@ namespace MelbeMex.Sys.Crypto
         {
           Directory.CreateDirectory(targetFolder);
         }
-        targetStream = File.OpenWrite(targetFile);
+        targetStream = File.Create(targetFile);
 
         Encrypt(sourceStream, targetStream);
       }
@@ -211,7 +211,7 @@ namespace MelbeMex.Sys.Crypto
           Directory.CreateDirectory(targetFolder);
         }
 
-        targetStream = File.OpenWrite(targetFile);
+        targetStream = File.Create(targetFile);
 
         length = Decrypt(sourceStream, targetStream);
 

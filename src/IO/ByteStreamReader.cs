@@ -229,7 +229,7 @@ namespace MelbeMex.Sys.IO
       while( true)
       {
         EnsureSize( i+ 1);
-        if( maxLength >= 0 && i > maxLength || _buffer[_nextRead+i] == delimiter )
+        if( maxLength >= 0 && i >= maxLength || _buffer[_nextRead+i] == delimiter )
           break;
         i++;
       }
@@ -256,7 +256,7 @@ namespace MelbeMex.Sys.IO
       while( true)
       {
         EnsureSize( i+ 1);
-        if( maxLength >= 0 && i > maxLength )
+        if( maxLength >= 0 && i >= maxLength )
           break;
 
         bool found = false;

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text;
 using MelbeMex.Sys.IO;
 using Xunit;
 
@@ -64,6 +65,8 @@ namespace MelbeMex.Sys.Tests
             Assert.Equal("TOOL", reader.ReadASCIIStringFixedLength(4, 0));
             Assert.Equal("", reader.ReadASCIIStringFixedLength(2, (byte)'*'));
             Assert.Equal("ABC", reader.ReadASCIIStringDelimited(10, (byte)';'));
+            Assert.Equal("ABC", new ByteStreamReader(Encoding.ASCII.GetBytes("ABCDEFG;")).ReadASCIIStringDelimited(3, (byte)';'));
+            Assert.Equal("AB", new ByteStreamReader(Encoding.ASCII.GetBytes("ABCDEFG|")).ReadASCIIStringDelimited(2, separators));
             Assert.Equal("x", reader.ReadASCIIStringDelimited(-1, separators));
             Assert.Equal("y", reader.ReadASCIIStringDelimited(-1, separators, false));
             Assert.Equal((byte)'|', reader.PeekByte());

@@ -58,6 +58,12 @@ namespace MelbeMex.Sys.Tests
                 Assert.NotEqual(plain.Length, new FileInfo(encrypted).Length);
                 Assert.Equal(plain.Length, crypto.Decrypt(encrypted, decrypted));
                 Assert.Equal(plain, File.ReadAllBytes(decrypted));
+
+                // Written over the longer files already there, the targets hold only the new bytes.
+                File.WriteAllBytes(source, Data(17));
+                crypto.Encrypt(source, encrypted);
+                Assert.Equal(17, crypto.Decrypt(encrypted, decrypted));
+                Assert.Equal(Data(17), File.ReadAllBytes(decrypted));
             }
             finally
             {
