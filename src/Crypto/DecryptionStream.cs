@@ -106,22 +106,28 @@ namespace MelbeMex.Sys.Crypto
                 // read the final bytes of hash (SHA256)
 
                 byte[] found = new byte[_checkHash ? _hasher.HashSize / 8 : 256 / 8];
-                _streamIn.Read(found, 0, found.Length);
-                if (_checkHash)
+                try
                 {
-                    if (found.Length != generated.Length)
+                    _streamIn.Read(found, 0, found.Length);
+                    if (_checkHash)
                     {
-                        throw new Exception("Crypto:Hash length different");
-                    }
-                    for (int i = 0; i < found.Length; i++)
-                    {
-                        if (found[i] != generated[i])
+                        if (found.Length != generated.Length)
                         {
-                            throw new Exception("Crypto:Hash different");
+                            throw new Exception("Crypto:Hash length different");
+                        }
+                        for (int i = 0; i < found.Length; i++)
+                        {
+                            if (found[i] != generated[i])
+                            {
+                                throw new Exception("Crypto:Hash different");
+                            }
                         }
                     }
                 }
-                _streamIn.Close();
+                finally
+                {
+                    _streamIn.Close();
+                }
             }
 
         }

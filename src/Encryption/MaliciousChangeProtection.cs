@@ -27,8 +27,10 @@ namespace MelbeMex.Sys.Encryption
           {
             if (_rsa == null) 
             {
-              _rsa = new RSACryptoServiceProvider();
-              _rsa.FromXmlString(_rsaPublicKey);
+              // Published only once the key is loaded, as callers read _rsa without the lock.
+              RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
+              rsa.FromXmlString(_rsaPublicKey);
+              _rsa = rsa;
             }
           }
         }

@@ -60,8 +60,8 @@ namespace MelbeMex.Sys.Encryption
       ICryptoTransform enc;
       enc = alg.CreateEncryptor(Convert.FromBase64String(RandomKey()),Convert.FromBase64String(RandomIV()));
     
-      ASCIIEncoding asc = new ASCIIEncoding();
-      byte[] plaintext = asc.GetBytes(splaintext);
+      UTF8Encoding utf8 = new UTF8Encoding();
+      byte[] plaintext = utf8.GetBytes(splaintext);
       byte[] cipherBytes = PerformCryptoOperation(enc,plaintext);
       return Convert.ToBase64String(cipherBytes);
     }
@@ -77,8 +77,8 @@ namespace MelbeMex.Sys.Encryption
         alg.CreateDecryptor(Convert.FromBase64String(RandomKey()),Convert.FromBase64String(RandomIV()));
       byte[] cipher = Convert.FromBase64String(ciphertext);
       byte[] plain = PerformCryptoOperation(dec,cipher);
-      ASCIIEncoding asc = new ASCIIEncoding();
-      return asc.GetString(plain,0,plain.Length);
+      UTF8Encoding utf8 = new UTF8Encoding();
+      return utf8.GetString(plain,0,plain.Length);
     }
   }
 }

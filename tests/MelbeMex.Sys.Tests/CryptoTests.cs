@@ -129,6 +129,11 @@ namespace MelbeMex.Sys.Tests
             Assert.Equal(text, crypto.Decrypt(encrypted));
             Assert.Equal(text, encryption.Decrypt(encryption.Encrypt(text)));
             Assert.Equal(text, crypto.DecryptBase64(encryption.EncryptBase64(text)));
+
+            // Text beyond ASCII comes back as it was.
+            string accented = "Café Zürich → Gare";
+            Assert.Equal(accented, crypto.Decrypt(crypto.Encrypt(accented)));
+            Assert.Equal(accented, encryption.Decrypt(encryption.Encrypt(accented)));
         }
     }
 }
