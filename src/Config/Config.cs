@@ -774,7 +774,7 @@ namespace MelbeMex.Sys.Config
                 }
                 parseFile(fileNameL);
             }
-            catch (Exception)
+            catch (System.IO.FileNotFoundException)
             {
                 // if not found assume no worries
             }

@@ -112,7 +112,7 @@ namespace MelbeMex.Sys.ContextProvider
                     {
                         if (path.Length > 0)
                         {
-                            contextExists = GetPathExists(entry.Value, path);
+                            contextExists = entry.Value != null && GetPathExists(entry.Value, path);
                         }
                         else
                         {
@@ -126,7 +126,8 @@ namespace MelbeMex.Sys.ContextProvider
                     {
                         if (path.Length > 0)
                         {
-                            contextExists = GetPathExists(((IDictionary)currentInstance)[match], path);
+                            object member = ((IDictionary)currentInstance)[match];
+                            contextExists = member != null && GetPathExists(member, path);
                         }
                         else
                         {
@@ -147,7 +148,8 @@ namespace MelbeMex.Sys.ContextProvider
                     {
                         if (path.Length > 0)
                         {
-                            contextExists = GetPathExists(property.GetValue(currentInstance, null), path);
+                            object member = property.GetValue(currentInstance, null);
+                            contextExists = member != null && GetPathExists(member, path);
                         }
                         else
                         {
@@ -162,7 +164,8 @@ namespace MelbeMex.Sys.ContextProvider
                         {
                             if (path.Length > 0)
                             {
-                                contextExists = GetPathExists(field.GetValue(currentInstance), path);
+                                object member = field.GetValue(currentInstance);
+                                contextExists = member != null && GetPathExists(member, path);
                             }
                             else
                             {
@@ -209,7 +212,7 @@ namespace MelbeMex.Sys.ContextProvider
                     {
                         if (path.Length > 0)
                         {
-                            value = GetValueFromPath(entry.Value, path);
+                            value = entry.Value == null ? null : GetValueFromPath(entry.Value, path);
                         }
                         else
                         {
@@ -223,7 +226,8 @@ namespace MelbeMex.Sys.ContextProvider
                     {
                         if (path.Length > 0)
                         {
-                            value = GetValueFromPath(((IDictionary)currentInstance)[match], path);
+                            object member = ((IDictionary)currentInstance)[match];
+                            value = member == null ? null : GetValueFromPath(member, path);
                         }
                         else
                         {
@@ -243,7 +247,8 @@ namespace MelbeMex.Sys.ContextProvider
                     {
                         if (path.Length > 0)
                         {
-                            value = GetValueFromPath(property.GetValue(currentInstance, null), path);
+                            object member = property.GetValue(currentInstance, null);
+                            value = member == null ? null : GetValueFromPath(member, path);
                         }
                         else
                         {
@@ -258,7 +263,8 @@ namespace MelbeMex.Sys.ContextProvider
                         {
                             if (path.Length > 0)
                             {
-                                value = GetValueFromPath(field.GetValue(currentInstance), path);
+                                object member = field.GetValue(currentInstance);
+                                value = member == null ? null : GetValueFromPath(member, path);
                             }
                             else
                             {
@@ -273,8 +279,8 @@ namespace MelbeMex.Sys.ContextProvider
 
 
         /// <summary>
-        /// Same walk as GetValueFromPath. A missing intermediate segment makes the set do nothing,
-        /// and no error is raised.
+        /// Same walk as GetValueFromPath. A missing or null intermediate segment makes the set do
+        /// nothing, and no error is raised.
         /// </summary>
         private void SetValueFromPath(object currentInstance, string path, object value)
         {
@@ -308,7 +314,10 @@ namespace MelbeMex.Sys.ContextProvider
                     {
                         if (path.Length > 0)
                         {
-                            SetValueFromPath(entry.Value, path, value);
+                            if (entry.Value != null)
+                            {
+                                SetValueFromPath(entry.Value, path, value);
+                            }
                             return;
                         }
                         else
@@ -330,7 +339,11 @@ namespace MelbeMex.Sys.ContextProvider
                     {
                         if (path.Length > 0)
                         {
-                            SetValueFromPath(((IDictionary)currentInstance)[match], path, value);
+                            object member = ((IDictionary)currentInstance)[match];
+                            if (member != null)
+                            {
+                                SetValueFromPath(member, path, value);
+                            }
                             return;
                         }
                         else
@@ -353,7 +366,11 @@ namespace MelbeMex.Sys.ContextProvider
                     {
                         if (path.Length > 0)
                         {
-                            SetValueFromPath(property.GetValue(currentInstance, null), path, value);
+                            object member = property.GetValue(currentInstance, null);
+                            if (member != null)
+                            {
+                                SetValueFromPath(member, path, value);
+                            }
                             return;
                         }
                         else
@@ -374,7 +391,11 @@ namespace MelbeMex.Sys.ContextProvider
                         {
                             if (path.Length > 0)
                             {
-                                SetValueFromPath(field.GetValue(currentInstance), path, value);
+                                object member = field.GetValue(currentInstance);
+                                if (member != null)
+                                {
+                                    SetValueFromPath(member, path, value);
+                                }
                                 return;
                             }
                             else

@@ -144,7 +144,7 @@ namespace MelbeMex.Sys.TaxiConfig
                 }
 
                 index = remainingTag.IndexOf('.');
-                tagFind = remainingTag.Substring(0, index);
+                tagFind = index < 0 ? "" : remainingTag.Substring(0, index);
             }
             return (strRet);
         }
@@ -171,7 +171,7 @@ namespace MelbeMex.Sys.TaxiConfig
                 }
 
                 index = remainingTag.IndexOf('.');
-                tagFind = remainingTag.Substring(0, index);
+                tagFind = index < 0 ? "" : remainingTag.Substring(0, index);
             }
 
             return (networkEndpoint);

@@ -35,6 +35,8 @@ namespace MelbeMex.Sys.Tests
             model["fares.zone.Name"] = "Z1";
             model["fares.flag"] = 5;
             model["top"] = "new";
+            // An element's Value is null: the walk ends there, it doesn't start again at the top.
+            model["raw.Value.top"] = "old";
 
             Assert.Equal("/srv/taxi", model["files.BasePath"]);
             Assert.Equal(4096, ((FileSystemStorageProvider)model["files"]).BufferLowerLimit);
@@ -43,6 +45,8 @@ namespace MelbeMex.Sys.Tests
             Assert.Equal(5, model["fares.flag"]);
             Assert.Equal("Ann", model["simple.driver"]);
             Assert.Equal("new", model["top"]);
+            Assert.Null(model["raw.Value.top"]);
+            Assert.False(model.Contains("raw.Value.top"));
             Assert.True(model.Contains("files.BufferUpperLimit") && model.Contains("fares.zone.Length") && model.Contains("simple.driver"));
             Assert.False(model.Contains("files.Nope") || model.Contains("fares.none") || model.Contains("nobody"));
             Assert.Null(model["files.Nope"]);

@@ -150,6 +150,9 @@ namespace MelbeMex.Sys.Tests
             Assert.Null(tags.GetString("@Taxi:DSN.Nope"));
             Assert.Null(tags.GetNetworkEndPoint("@Taxi:DSN.System"));
             Assert.Throws<ArgumentOutOfRangeException>(() => tags.GetString("@Taxi:DSN"));
+            // A first part with no handler reaches no handler: null, not an exception.
+            Assert.Null(tags.GetString("@Taxi:Other.System"));
+            Assert.Null(tags.GetNetworkEndPoint("@Taxi:Other.System"));
         }
 
         [Fact]

@@ -71,7 +71,7 @@ namespace MelbeMex.Sys.TaxiConfig.InstalledOptions
                         {
                             String el = tagArray[x];
                             XmlNode child = node.SelectSingleNode(el);
-                            if (child == null)
+                            if (child == null && node.Attributes != null)
                             {
                                 child = node.Attributes.GetNamedItem(el);
                             }
