@@ -73,8 +73,12 @@ namespace MelbeMex.Sys
                         }
                     }
 
-                    // Clear the response event before going into the WaitOne loop
-                    _responseEvent.Reset();
+                    // Clear the response event before going into the WaitOne loop, unless Dispose
+                    // has set it to end the loop.
+                    if (!_disposed)
+                    {
+                        _responseEvent.Reset();
+                    }
                 }
 
                 eventSignalled = true;
@@ -109,6 +113,12 @@ namespace MelbeMex.Sys
                 {
                     lock (_lockObj)
                     {
+                        // SetTimer or ClearTimer may have replaced or removed the entry since the
+                        // wait ended; then the loop rescans instead.
+                        if (_cookieTimers[nextToExpire.Cookie] != nextToExpire)
+                        {
+                            continue;
+                        }
                         // The entry is removed before the handler runs, so the handler may call
                         // SetTimer with the same cookie to start a new timer.
                         _cookieTimers.Remove(nextToExpire.Cookie);
@@ -137,6 +147,10 @@ namespace MelbeMex.Sys
                     }
                 }
             } while (!_disposed);
+            lock (_lockObj)
+            {
+                _responseEvent.Close();
+            }
         }
 
         public void Dispose()
@@ -149,9 +163,13 @@ namespace MelbeMex.Sys
 
 
             // Setting the event wakes the thread from an untimed wait so it can see the flag and
-            // leave the loop; a later Dispose call returns at once.
-            _disposed = true;
-            _responseEvent.Set();
+            // leave the loop; a later Dispose call returns at once. The lock keeps the thread's
+            // Reset from clearing it.
+            lock (_lockObj)
+            {
+                _disposed = true;
+                _responseEvent.Set();
+            }
         }
 
         // Please, don't add a destructor, all discussions indicate it is not really necessary

@@ -390,7 +390,7 @@ namespace MelbeMex.Sys.GPS
             if (doubleText != null && doubleText.Length > 0)
             {
                 doubleText = doubleText.Replace(".",
-                    System.Globalization.NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator);
+                    System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
                 double v = double.Parse(doubleText);
                 if (v != value)
                 {

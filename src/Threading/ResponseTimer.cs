@@ -91,8 +91,11 @@ namespace MelbeMex.Sys.Threading
                         }
                         // Reset under the same lock as the scan. A SetTimer or ClearTimer after
                         // this point sets the event again, so the wait ends early and the scan
-                        // repeats.
-                        _responseEvent.Reset();
+                        // repeats. An event set by Dispose is kept, so the loop ends.
+                        if (!_disposed)
+                        {
+                            _responseEvent.Reset();
+                        }
                     }
 
                     WaitResult result = WaitResult.Object_0;
@@ -118,6 +121,12 @@ namespace MelbeMex.Sys.Threading
                     {
                         lock (_lockObj)
                         {
+                            // SetTimer or ClearTimer may have replaced or removed the entry since
+                            // the wait ended; then the loop rescans instead.
+                            if (_responseTimers[next.Cookie] != next)
+                            {
+                                continue;
+                            }
                             // Removed before the callback runs, and the callback runs outside the
                             // lock. This lets handlers call SetTimer or ClearTimer without
                             // deadlock.
@@ -146,6 +155,10 @@ namespace MelbeMex.Sys.Threading
                 }
                 catch { }
             } while (!_disposed);
+            lock (_lockObj)
+            {
+                _responseEvent.Close();
+            }
         }
 
         /// <summary>
@@ -157,10 +170,14 @@ namespace MelbeMex.Sys.Threading
             {
                 return;
             }
-            // The set event wakes the thread, which then leaves its loop when it checks _disposed.
-            _disposed = true;
+            // The set event wakes the thread, which then leaves its loop when it checks _disposed
+            // and closes the event. The lock keeps the thread's Reset from clearing it.
+            lock (_lockObj)
+            {
+                _disposed = true;
 
-            _responseEvent.Set();
+                _responseEvent.Set();
+            }
         }
 
         /// <summary>

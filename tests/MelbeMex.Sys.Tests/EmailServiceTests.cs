@@ -96,6 +96,8 @@ namespace MelbeMex.Sys.Tests
                 Assert.Contains(Convert.ToBase64String(Encoding.ASCII.GetBytes("file content")), data);
                 Assert.Contains("content-type: text/csv; name=data.csv", data, StringComparison.OrdinalIgnoreCase);
                 Assert.Contains(Convert.ToBase64String(Encoding.ASCII.GetBytes("stream content")), data);
+                // The attached file is closed once the mail has gone.
+                File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
             }
         }
 
@@ -173,6 +175,7 @@ namespace MelbeMex.Sys.Tests
                 // One missing file stops the whole message, even after a file that exists.
                 Assert.Equal("Can't find attachment " + missing, Assert.Throws<Exception>(() =>
                     service.SendEmail("a@example.com", "b@example.com", "s", "m", new List<string> { file, missing })).Message);
+                File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
                 AssertThrows("emailTo address has not been defined", service, "", "b@example.com");
                 AssertThrows("emailTo address is invalid", service, "not-an-address", "b@example.com");
                 AssertThrows("emailFrom has not been defined", service, "a@example.com", null);
@@ -193,7 +196,7 @@ namespace MelbeMex.Sys.Tests
         public void IsEmailAddressTellsGoodFromBadAddresses()
         {
             IEmailService service = new EmailService();
-            foreach (string good in new[] { "a@b.com", "first.last-x_1@mail.example.co.uk", "user@[127.0.0.1]" })
+            foreach (string good in new[] { "a@b.com", "first.last-x_1@mail.example.co.uk", "user@[127.0.0.1]", "rider+jobs@taxi.melbourne" })
             {
                 Assert.True(service.IsEmailAddress(good), good);
             }

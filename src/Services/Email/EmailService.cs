@@ -77,7 +77,7 @@ namespace MelbeMex.Sys.Services.Email
 		{
 			if (address == null) return false;
 			if (address.Trim().Length == 0) return false;
-			string pattern = @"^([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$";
+			string pattern = @"^([a-zA-Z0-9_\-\.\+]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,}|[0-9]{1,3})(\]?)$";
 			Regex emailPattern = new Regex(pattern);
 			if (emailPattern.IsMatch(address)) return true;
 			return false;
@@ -98,30 +98,34 @@ namespace MelbeMex.Sys.Services.Email
 			{
 				ValidateParameters(emailTo, emailFrom);
 				MailMessage mail = new MailMessage(emailFrom, emailTo, subject, message);
-				if (attachments != null)
+				// Disposing the attachments closes their files.
+				using (mail.Attachments)
 				{
-					foreach (string attachment in attachments)
+					if (attachments != null)
 					{
-						if (!System.IO.File.Exists(attachment))
+						foreach (string attachment in attachments)
 						{
-							throw new Exception(string.Format("Can't find attachment {0}", attachment));
+							if (!System.IO.File.Exists(attachment))
+							{
+								throw new Exception(string.Format("Can't find attachment {0}", attachment));
+							}
+							mail.Attachments.Add(new Attachment(attachment));
 						}
-						mail.Attachments.Add(new Attachment(attachment));
 					}
-				}
-				using (SmtpClient smtp = new SmtpClient(SMTPServer, SMTPPort))
-				{
-					// Login is used only when a username is set; a blank or whitespace-only
-					// username sends without credentials.
-					if (!String.IsNullOrWhiteSpace(SMTPUsername))
+					using (SmtpClient smtp = new SmtpClient(SMTPServer, SMTPPort))
 					{
-						smtp.Credentials = new NetworkCredential(SMTPUsername, SMTPPassword);
+						// Login is used only when a username is set; a blank or whitespace-only
+						// username sends without credentials.
+						if (!String.IsNullOrWhiteSpace(SMTPUsername))
+						{
+							smtp.Credentials = new NetworkCredential(SMTPUsername, SMTPPassword);
+						}
+                        if (SMTPEnableSsl)
+                        {
+                            smtp.EnableSsl = true;
+                        }
+						smtp.Send(mail);
 					}
-                    if (SMTPEnableSsl)
-                    {
-                        smtp.EnableSsl = true;
-                    }
-					smtp.Send(mail);
 				}
 				_log.InfoFormat("sent email to {0} from {1}", emailTo, emailFrom);
 				// The message body is written only at Debug level.

@@ -44,21 +44,18 @@ namespace MelbeMex.Sys.Services.Storage
 		}
 
 		/// <summary>
-		/// Lookup first without the lock, then again inside it, so only one object is ever created
-		/// per path.
+		/// Lookup inside the lock, as the dictionary is not safe to read while another thread adds
+		/// to it, so only one object is ever created per path.
 		/// </summary>
 		private object GetLockObject(string path)
 		{
 			object o = null;
-			if (!_lockObjects.TryGetValue(path, out o))
+			lock (_lockObjects)
 			{
-				lock (_lockObjects)
+				if (!_lockObjects.TryGetValue(path, out o))
 				{
-					if (!_lockObjects.TryGetValue(path, out o))
-					{
-						o = new object();
-						_lockObjects.Add(path, o);
-					}
+					o = new object();
+					_lockObjects.Add(path, o);
 				}
 			}
 			return o;
@@ -243,13 +240,12 @@ namespace MelbeMex.Sys.Services.Storage
 				{
 					XmlSerializer ser = new XmlSerializer(graph.GetType());
 					ser.Serialize(writer, graph);
+					writer.Flush();
 				}
 				finally
 				{
-					// Flush and Close errors are ignored so that they do not hide an exception
-					// from Serialize.
-					try { writer.Flush(); }
-					catch { }
+					// Close errors are ignored so that they do not hide an exception from
+					// Serialize or Flush.
 					try { writer.Close(); }
 					catch { }
 				}
