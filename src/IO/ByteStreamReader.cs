@@ -234,7 +234,7 @@ namespace MelbeMex.Sys.IO
         i++;
       }
       string result = Encoding.ASCII.GetString( _buffer, _nextRead, i); 
-      if( readDelimiter)
+      if( readDelimiter && _buffer[_nextRead+i] == delimiter)
       {
         _nextRead += (i+1);
       }
@@ -276,7 +276,7 @@ namespace MelbeMex.Sys.IO
         i++;
       }
       string result = Encoding.ASCII.GetString( _buffer, _nextRead, i); 
-      if( readDelimiter)
+      if( readDelimiter && Array.IndexOf( delimiters, _buffer[_nextRead+i]) >= 0)
       {
         _nextRead += (i+1);
       }

@@ -60,8 +60,11 @@ namespace MelbeMex.Sys.IO
 		{ 
 			get 
 			{ 
-				base.Add( FrameByte);
-				return base.TrimmedBuffer; 
+				// The closing frame byte goes on the copy, so reading again gives the same bytes.
+				byte[] framed = base.TrimmedBuffer;
+				System.Array.Resize( ref framed, framed.Length + 1);
+				framed[framed.Length - 1] = FrameByte;
+				return framed;
 			} 
 		}
 	}

@@ -65,8 +65,13 @@ namespace MelbeMex.Sys.Tests
             Assert.Equal("TOOL", reader.ReadASCIIStringFixedLength(4, 0));
             Assert.Equal("", reader.ReadASCIIStringFixedLength(2, (byte)'*'));
             Assert.Equal("ABC", reader.ReadASCIIStringDelimited(10, (byte)';'));
-            Assert.Equal("ABC", new ByteStreamReader(Encoding.ASCII.GetBytes("ABCDEFG;")).ReadASCIIStringDelimited(3, (byte)';'));
-            Assert.Equal("AB", new ByteStreamReader(Encoding.ASCII.GetBytes("ABCDEFG|")).ReadASCIIStringDelimited(2, separators));
+            // Cut short at maxLength, the next byte is no delimiter and is left to be read.
+            ByteStreamReader cut = new ByteStreamReader(Encoding.ASCII.GetBytes("ABCDEFG;"));
+            Assert.Equal("ABC", cut.ReadASCIIStringDelimited(3, (byte)';'));
+            Assert.Equal((byte)'D', cut.PeekByte());
+            cut = new ByteStreamReader(Encoding.ASCII.GetBytes("ABCDEFG|"));
+            Assert.Equal("AB", cut.ReadASCIIStringDelimited(2, separators));
+            Assert.Equal((byte)'C', cut.PeekByte());
             Assert.Equal("x", reader.ReadASCIIStringDelimited(-1, separators));
             Assert.Equal("y", reader.ReadASCIIStringDelimited(-1, separators, false));
             Assert.Equal((byte)'|', reader.PeekByte());

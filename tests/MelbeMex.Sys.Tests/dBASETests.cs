@@ -1,8 +1,10 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using MelbeMex.Sys.ContextProvider;
 using MelbeMex.Sys.IO.dBASE;
 using Xunit;
@@ -145,6 +147,33 @@ namespace MelbeMex.Sys.Tests
             Assert.Equal(new object[] { "AB", "A", 17, null },
                 new[] { reader["CODE"], reader["CODE(1)"], reader["CODE(2)"], reader["PAID"] });
             reader.Close();
+
+            // A record's dump shows a null as NULL and leaves the value null.
+            dBASERecord record = new dBASERecord(f);
+            Assert.StartsWith("NULL", record.ToString());
+            Assert.Null(record["PAID"]);
+        }
+
+        [Fact]
+        public void RecordsStartAtHeaderLengthAndDecimalsReadTheSameInAnyCulture()
+        {
+            byte[] plain = TaxiFile();
+            int headerLength = 32 + 5 * 32 + 1;
+            byte[] padded = plain.Take(headerLength).Concat(new byte[263]).Concat(plain.Skip(headerLength)).ToArray();
+            BitConverter.GetBytes((short)(headerLength + 263)).CopyTo(padded, 8);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                dBASEReader reader = new dBASEReader(new MemoryStream(padded));
+                Assert.True(reader.Read());
+                Assert.Equal(new object[] { "Alice", 12.5, 3.125 }, new[] { reader["NAME"], reader["FARE"], reader["RATE"] });
+                reader.Close();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }

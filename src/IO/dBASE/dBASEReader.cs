@@ -28,8 +28,16 @@ namespace MelbeMex.Sys.IO.dBASE
         {
             _fileName = fileName;
             _stream = new FileStream(_fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
-            LoadHeader();
-            LoadFieldDefinitions();
+            try
+            {
+                LoadHeader();
+                LoadFieldDefinitions();
+            }
+            catch
+            {
+                _stream.Close();
+                throw;
+            }
         }
         public void Close()
         {
@@ -170,6 +178,11 @@ namespace MelbeMex.Sys.IO.dBASE
                 
                 fieldNameFirstChar = _stream.ReadByte();
             }
+            // Records start at HeaderLength, which may count bytes after the terminator.
+            for (int i = 32 + 32 * _fields.Count + 1; i < _header.HeaderLength; i++)
+            {
+                _stream.ReadByte();
+            }
         }
 
         public bool Read()
@@ -276,7 +289,7 @@ namespace MelbeMex.Sys.IO.dBASE
                     if (strdouble == "") {
                         result = 0.0;
                     } else {
-                        result = double.Parse(strdouble);
+                        result = double.Parse(strdouble, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     break;
                 case DbType.Int32 :

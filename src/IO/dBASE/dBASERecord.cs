@@ -60,12 +60,13 @@ namespace MelbeMex.Sys.IO.dBASE
             for (int i = 0; i < _fields.Count; i++)
             {
                 dBASEFieldDescriptor fieldDef = _fields[i];
-                if (_values[i] == null)
+                object value = _values[i];
+                if (value == null)
                 {
-                    _values[i] = "NULL";
+                    value = "NULL";
                 }
 
-                buff.Append(_values[i].ToString().PadRight(fieldDef.Length + 10, ' '));
+                buff.Append(value.ToString().PadRight(fieldDef.Length + 10, ' '));
             }
             return buff.ToString();
         }
