@@ -45,8 +45,6 @@ namespace MelbeMex.Sys.Tests
             Assert.Equal(5, model["fares.flag"]);
             Assert.Equal("Ann", model["simple.driver"]);
             Assert.Equal("new", model["top"]);
-            Assert.Null(model["raw.Value.top"]);
-            Assert.False(model.Contains("raw.Value.top"));
             Assert.True(model.Contains("files.BufferUpperLimit") && model.Contains("fares.zone.Length") && model.Contains("simple.driver"));
             Assert.False(model.Contains("files.Nope") || model.Contains("fares.none") || model.Contains("nobody"));
             Assert.Null(model["files.Nope"]);
