@@ -23,7 +23,7 @@ namespace MelbeMex.Sys.Crypto
             _source = sourceStream;
             _cryptoKey = key;
 
-            byte[] iv = new byte[32 >> 1];
+            byte[] saltValueBytes = new byte[16];
 
             _alg = Rijndael.Create();
 
@@ -32,10 +32,10 @@ namespace MelbeMex.Sys.Crypto
             _alg.KeySize = 128;
             _alg.Mode = CipherMode.ECB;
 
-            byte[] b = new byte[ 16 ];
-            this._source.Read(b, 0, 16);
+            byte[] iV = new byte[ 16 ];
+            this._source.Read(iV, 0, 16);
 
-            this._source.Read(iv, 0, 16);
+            this._source.Read(saltValueBytes, 0, 16);
 
             //hash algorithm is SHA256 always
             if (_checkHash)
@@ -46,13 +46,13 @@ namespace MelbeMex.Sys.Crypto
             }
 
             _streamIn = new CryptoStream(this._source,
-                _alg.CreateDecryptor(this._cryptoKey, b), CryptoStreamMode.Read);
+                _alg.CreateDecryptor(this._cryptoKey, iV), CryptoStreamMode.Read);
 
-             BinaryReader o = new BinaryReader(this._source);
-             _fileSize = o.ReadInt64();
+             BinaryReader br = new BinaryReader(this._source);
+             _fileSize = br.ReadInt64();
              
-            byte num1 = o.ReadByte();
-            if (num1 != 0x7E)
+            byte formatCharacter = br.ReadByte();
+            if (formatCharacter != 0x7E)
                 throw new Exception("Crypto:Invalid Stream Format character");
              _fileRead = _fileSize;
     }
@@ -79,17 +79,17 @@ namespace MelbeMex.Sys.Crypto
                 if (_fileRead > 0)
                 {
                     // read and write extra bytes to end
-                    byte[] o = new byte[this._alg.BlockSize];
-                    int bytesRead = _streamIn.Read(o, 0, Convert.ToInt32((
+                    byte[] buffer = new byte[this._alg.BlockSize];
+                    int bytesRead = _streamIn.Read(buffer, 0, Convert.ToInt32((
                          _fileRead < this._alg.BlockSize ? _fileRead : this._alg.BlockSize)));
                     while (bytesRead > 0)
                     {
                         if (_checkHash)
                         {
-                            _hashOut.Write(o, 0, bytesRead);
+                            _hashOut.Write(buffer, 0, bytesRead);
                         }
                         _fileRead -= bytesRead;
-                        bytesRead = _streamIn.Read(o, 0, Convert.ToInt32((
+                        bytesRead = _streamIn.Read(buffer, 0, Convert.ToInt32((
                             _fileRead < this._alg.BlockSize ? _fileRead : this._alg.BlockSize)));
                     }
                 }
@@ -162,7 +162,7 @@ namespace MelbeMex.Sys.Crypto
         {
             get
             {
-                return _fileSize - _fileRead; ;
+                return _fileSize - _fileRead;
             }
             set { ; }
         }

@@ -35,19 +35,19 @@ namespace MelbeMex.Sys.Crypto
 
       HashAlgorithm shaMagic = SHA256.Create();
 
-      CryptoStream cyptoStreamOut = new CryptoStream(targetStream, cryptoAlgorithm.CreateEncryptor(_cryptoKey, encryptionVector), CryptoStreamMode.Write);
+      CryptoStream cryptoStreamOut = new CryptoStream(targetStream, cryptoAlgorithm.CreateEncryptor(_cryptoKey, encryptionVector), CryptoStreamMode.Write);
       CryptoStream magicStreamOut = new CryptoStream(Stream.Null, shaMagic, CryptoStreamMode.Write);
 
-      BinaryWriter fb = new BinaryWriter(targetStream);
+      BinaryWriter bw = new BinaryWriter(targetStream);
 
-      fb.Write(fileSize);
-      fb.Write((byte)0x7E);
+      bw.Write(fileSize);
+      bw.Write((byte)0x7E);
 
 
       currentBlockSize = sourceStream.Read(pBuffer, 0, cryptoAlgorithm.BlockSize);
       while (currentBlockSize > 0)
       {
-        cyptoStreamOut.Write(pBuffer, 0, currentBlockSize);
+        cryptoStreamOut.Write(pBuffer, 0, currentBlockSize);
         magicStreamOut.Write(pBuffer, 0, currentBlockSize);
 
         currentBlockSize = sourceStream.Read(pBuffer, 0, cryptoAlgorithm.BlockSize);
@@ -56,17 +56,17 @@ namespace MelbeMex.Sys.Crypto
       magicStreamOut.Close();
       byte[] magicKey = shaMagic.Hash;
 
-      cyptoStreamOut.Write(magicKey, 0, magicKey.Length);
+      cryptoStreamOut.Write(magicKey, 0, magicKey.Length);
 
-      cyptoStreamOut.Flush();
-      cyptoStreamOut.Close();
+      cryptoStreamOut.Flush();
+      cryptoStreamOut.Close();
 
 
     }
 
     public void Encrypt(string sourceFile, string targetFile)
     {
-      FileStream targetStream = null; ;
+      FileStream targetStream = null;
       FileStream sourceStream = File.OpenRead(sourceFile);
       try
       {
@@ -110,16 +110,16 @@ namespace MelbeMex.Sys.Crypto
       cryptoAlgorithm.KeySize = 128; //128 bit Cypher key
       cryptoAlgorithm.Mode = CipherMode.ECB;
 
-      byte[] vector = new byte[cryptoAlgorithm.BlockSize / 8];
+      byte[] saltValueBytes = new byte[cryptoAlgorithm.BlockSize / 8];
 
       sourceStream.Read(iV, 0, cryptoAlgorithm.BlockSize / 8);
-      sourceStream.Read(vector, 0, cryptoAlgorithm.BlockSize / 8);
+      sourceStream.Read(saltValueBytes, 0, cryptoAlgorithm.BlockSize / 8);
       HashAlgorithm shaMagic = SHA256.Create();
-      CryptoStream cyptoStreamOut = null;
+      CryptoStream magicStreamOut = null;
       CryptoStream cryptoStreamIn = new CryptoStream(sourceStream, cryptoAlgorithm.CreateDecryptor(_cryptoKey, iV), CryptoStreamMode.Read);
       try
       {
-        cyptoStreamOut = new CryptoStream(Stream.Null, shaMagic, CryptoStreamMode.Write);
+        magicStreamOut = new CryptoStream(Stream.Null, shaMagic, CryptoStreamMode.Write);
 
         int currentBlockSize = 0;
         byte[] buffer = new byte[cryptoAlgorithm.BlockSize];
@@ -142,13 +142,13 @@ namespace MelbeMex.Sys.Crypto
           if (fileSizeRemaining < cryptoAlgorithm.BlockSize)
           {
             targetStream.Write(buffer, 0, Convert.ToInt32(fileSizeRemaining));
-            cyptoStreamOut.Write(buffer, 0, Convert.ToInt32(fileSizeRemaining));
+            magicStreamOut.Write(buffer, 0, Convert.ToInt32(fileSizeRemaining));
             fileSizeRemaining = 0;
           }
           else
           {
             targetStream.Write(buffer, 0, currentBlockSize);
-            cyptoStreamOut.Write(buffer, 0, currentBlockSize);
+            magicStreamOut.Write(buffer, 0, currentBlockSize);
             fileSizeRemaining -= currentBlockSize;
           }
           if (fileSizeRemaining == 0)
@@ -159,9 +159,9 @@ namespace MelbeMex.Sys.Crypto
 
         }
 
-        cyptoStreamOut.Flush();
-        cyptoStreamOut.Close();
-        cyptoStreamOut = null;
+        magicStreamOut.Flush();
+        magicStreamOut.Close();
+        magicStreamOut = null;
 
         byte[] magicKey = shaMagic.Hash;
         byte[] storedMagic = new byte[shaMagic.HashSize / 8];
@@ -183,9 +183,9 @@ namespace MelbeMex.Sys.Crypto
       }
       finally
       {
-        if (cyptoStreamOut != null)
+        if (magicStreamOut != null)
         {
-          cyptoStreamOut.Close();
+          magicStreamOut.Close();
         }
         cryptoStreamIn.Close();
       }

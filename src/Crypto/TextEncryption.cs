@@ -16,15 +16,13 @@ namespace MelbeMex.Sys.Crypto
     public string EncryptBase64(string sAnyString)
     {
       //convert the source string to a byte array
-      string encrypted = Convert.ToBase64String(System.Text.Encoding.Unicode.GetBytes(sAnyString.ToCharArray()));
-      return encrypted;
+      return Convert.ToBase64String(System.Text.Encoding.Unicode.GetBytes(sAnyString.ToCharArray()));
     }
 
     public string DecryptBase64(string sAnyString)
     {
       //return an Object based on an encoded string
-      string encrypted = Encoding.Unicode.GetString(Convert.FromBase64String(sAnyString));
-      return encrypted;
+      return Encoding.Unicode.GetString(Convert.FromBase64String(sAnyString));
     }
 
     private byte[] PerformCryptoOperation(ICryptoTransform op, byte[] input)
@@ -53,8 +51,7 @@ namespace MelbeMex.Sys.Crypto
     /// <returns>The encrypted string.</returns>
     public string Encrypt(string splaintext)
     {
-      ICryptoTransform enc;
-      enc = alg.CreateEncryptor(Convert.FromBase64String(RandomKey()), Convert.FromBase64String(RandomIV()));
+      ICryptoTransform enc = alg.CreateEncryptor(Convert.FromBase64String(RandomKey()), Convert.FromBase64String(RandomIV()));
 
       UTF8Encoding utf8 = new UTF8Encoding();
       byte[] plaintext = utf8.GetBytes(splaintext);

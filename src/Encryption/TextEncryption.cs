@@ -18,8 +18,7 @@ namespace MelbeMex.Sys.Encryption
     public string EncryptBase64(string sAnyString)
     {
       //convert the source string to a byte array
-      string encrypted = Convert.ToBase64String(System.Text.Encoding.Unicode.GetBytes(sAnyString.ToCharArray()));
-      return encrypted;
+      return Convert.ToBase64String(System.Text.Encoding.Unicode.GetBytes(sAnyString.ToCharArray()));
     }
 
     public string DecryptBase64(string sAnyString)
@@ -27,8 +26,7 @@ namespace MelbeMex.Sys.Encryption
       //return an Object based on an encoded string
 
       byte[] encryptedBytes = Convert.FromBase64String(sAnyString);
-      string encrypted = System.Text.Encoding.Unicode.GetString(encryptedBytes,0,encryptedBytes.Length);
-      return encrypted;
+      return System.Text.Encoding.Unicode.GetString(encryptedBytes,0,encryptedBytes.Length);
     }
 
     private byte[] PerformCryptoOperation(ICryptoTransform op, byte[] input) 
@@ -57,8 +55,7 @@ namespace MelbeMex.Sys.Encryption
     /// <returns>The encrypted string.</returns>
     public string Encrypt(string splaintext) 
     {
-      ICryptoTransform enc;
-      enc = alg.CreateEncryptor(Convert.FromBase64String(RandomKey()),Convert.FromBase64String(RandomIV()));
+      ICryptoTransform enc = alg.CreateEncryptor(Convert.FromBase64String(RandomKey()),Convert.FromBase64String(RandomIV()));
     
       UTF8Encoding utf8 = new UTF8Encoding();
       byte[] plaintext = utf8.GetBytes(splaintext);
