@@ -242,7 +242,7 @@ namespace MelbeMex.Sys.Config
 
         private XmlNode GetSectionDefinitionNode(string path, bool required, bool groupOnly)
         {
-            string[] path1 = path.Split('/');
+            string[] pathSegments = path.Split('/');
 
             XmlNode sectionDef = _configurationNode.SelectSingleNode("configSections");
 
@@ -259,17 +259,17 @@ namespace MelbeMex.Sys.Config
             if (sectionDef != null)
             {
                 //iniitialise to 0 in case path array is empty
-                for (int i = 0; i < path1.Length; i++)
+                for (int i = 0; i < pathSegments.Length; i++)
                 {
-                    sectionDef = GetSectionDefinitionNode(sectionDef, path1[i],
-                        groupOnly || (i != (path1.Length - 1)));
+                    sectionDef = GetSectionDefinitionNode(sectionDef, pathSegments[i],
+                        groupOnly || (i != (pathSegments.Length - 1)));
 
                     if (sectionDef == null)
                     {
                         if (required)
                         {
                             throw new Exception(string.Format(
-                                "Path not found - Path : {0}; Section : {1};", path, path1[i]));
+                                "Path not found - Path : {0}; Section : {1};", path, pathSegments[i]));
                         }
 
                         break;
@@ -318,7 +318,7 @@ namespace MelbeMex.Sys.Config
     
 }
 
-#region Order Transitional Output
+#region ConfigurationSection
 namespace MelbeMex.Sys.Config
 {
     /*
@@ -601,8 +601,8 @@ namespace MelbeMex.Sys.Config
             {
                 _log.Info("Loading " + section);
             }
-            IConfigSection sectionL = (IConfigSection)_sections[section];
-            if (sectionL == null)
+            IConfigSection configSection = (IConfigSection)_sections[section];
+            if (configSection == null)
             {
                 if (_log.IsInfoEnabled)
                 {
@@ -610,7 +610,7 @@ namespace MelbeMex.Sys.Config
                 }
                 return EmptyConfigurationSection;
             }
-            return sectionL;
+            return configSection;
         }
         /// <summary>
         /// get all the sub-sections. the order in the returned array is important
@@ -767,12 +767,12 @@ namespace MelbeMex.Sys.Config
             }
             try
             {
-                string fileNameL = MelbeMex.Sys.IO.SatelliteFile.ResolveFileName(fileName);
-                if (!System.IO.File.Exists(fileNameL))
+                string resolvedFileName = MelbeMex.Sys.IO.SatelliteFile.ResolveFileName(fileName);
+                if (!System.IO.File.Exists(resolvedFileName))
                 {
-                    throw new System.IO.FileNotFoundException("Configuration File '" + fileNameL + "' Not Found");
+                    throw new System.IO.FileNotFoundException("Configuration File '" + resolvedFileName + "' Not Found");
                 }
-                parseFile(fileNameL);
+                parseFile(resolvedFileName);
             }
             catch (System.IO.FileNotFoundException)
             {

@@ -65,14 +65,14 @@ namespace MelbeMex.Sys.ContextProvider
         {
             get
             {
-                Object _ret = _hashTable[path];
+                Object result = _hashTable[path];
                 // Falls back only when the local value is null, so storing null locally does not
                 // hide the chained value.
-                if ((_ret == null) && (_provider != null))
+                if ((result == null) && (_provider != null))
                 {
-                    _ret = _provider[path];
+                    result = _provider[path];
                 }
-                return (_ret);
+                return (result);
             }
             
             set

@@ -448,9 +448,7 @@ namespace MelbeMex.Sys.ContextProvider
         public bool Contains(string path)
         {
             // Reports only whether the path resolves, not whether the value is non-null.
-            bool _bool = GetPathExists(null, path);
-
-            return (_bool);
+            return (GetPathExists(null, path));
         }
 
         /// <summary>
