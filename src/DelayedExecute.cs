@@ -38,11 +38,11 @@ namespace MelbeMex.Sys
     {
       if (_timer == null)
       {
-        _timer = new Timer(new TimerCallback(TimerCallbackMethod), null, _delayMilliseconds, -1);
+        _timer = new Timer(new TimerCallback(TimerCallbackMethod), null, _delayMilliseconds, Timeout.Infinite);
       }
       else
       {
-        _timer.Change(_delayMilliseconds, -1);
+        _timer.Change(_delayMilliseconds, Timeout.Infinite);
       }
     }
     
@@ -50,10 +50,10 @@ namespace MelbeMex.Sys
     {
       if (_timer != null)
       {
-        _timer.Change(-1, -1);
+        _timer.Change(Timeout.Infinite, Timeout.Infinite);
         if (!_resetStop)
         {
-          _timer.Change(_delayMilliseconds, -1);
+          _timer.Change(_delayMilliseconds, Timeout.Infinite);
         }
       }
     }
@@ -71,7 +71,7 @@ namespace MelbeMex.Sys
     {
       if (_timer != null)
       {
-        _timer.Change(-1, -1);
+        _timer.Change(Timeout.Infinite, Timeout.Infinite);
         _timer.Dispose();
         _timer = null;
       }

@@ -12,7 +12,7 @@ namespace MelbeMex.Sys.Threading
         /// Numeric base used for abandoned-wait results, as in the Win32 WAIT_ABANDONED_0
         /// convention.
         /// </summary>
-        private const int WaitAbandoned = 128;
+        private const int WaitAbandoned = (int)WaitResult.Abandoned_0;
 
         #region IEventFactory Members
 
@@ -80,10 +80,10 @@ namespace MelbeMex.Sys.Threading
             }
             else if (result > WaitAbandoned)
             {
-                return ((WaitResult)(WaitAbandoned + (result - WaitAbandoned)));
+                return (WaitResult.Abandoned_0 + (result - WaitAbandoned));
             }
 
-            return (WaitResult)Enum.ToObject(typeof(WaitResult), result);
+            return (WaitResult)result;
         }
 
         public WaitResult WaitAny(IResetEvent[] events)
@@ -103,10 +103,10 @@ namespace MelbeMex.Sys.Threading
             }
             else if (result > WaitAbandoned)
             {
-                return ((WaitResult)(WaitAbandoned + (result - WaitAbandoned)));
+                return (WaitResult.Abandoned_0 + (result - WaitAbandoned));
             }
 
-            return (WaitResult)Enum.ToObject(typeof(WaitResult), result);
+            return (WaitResult)result;
         }
         #endregion
     }

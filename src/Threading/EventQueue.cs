@@ -32,7 +32,7 @@ namespace MelbeMex.Sys.Threading
         /// <returns>The item in the queue</returns>
         public T Dequeue()
         {
-            return (Dequeue(-1));
+            return (Dequeue(Timeout.Infinite));
         }
 
         /// <summary>
@@ -67,8 +67,9 @@ namespace MelbeMex.Sys.Threading
                         return (default(T));
                     }
                 }
-                // -1 waits indefinitely. Any other value is a timeout in milliseconds.
-                if (millisecondTimeout == -1)
+                // Timeout.Infinite waits indefinitely. Any other value is a timeout in
+                // milliseconds.
+                if (millisecondTimeout == Timeout.Infinite)
                 {
                     _notEmptyEvent.WaitOne();
                 }

@@ -223,12 +223,12 @@ namespace MelbeMex.Sys.Threading
         {
             lock (_lockObj)
             {
-                CookieExpireTime _c = _responseTimers[cookie] as CookieExpireTime;
-                if (_c == null)
+                CookieExpireTime entry = _responseTimers[cookie] as CookieExpireTime;
+                if (entry == null)
                 {
                     return (null);
                 }
-                return (_c.Data);
+                return (entry.Data);
             }
         }
     }
