@@ -126,11 +126,11 @@ namespace MelbeMex.Sys
               rc = (b)?"On":"Off";
               break;
           default:
-            foreach(string thef in _formatReplacers.Keys)
+            foreach(string replacerKey in _formatReplacers.Keys)
             {
-              if( format == thef)
+              if( format == replacerKey)
               {
-                format = (string)_formatReplacers[ thef];
+                format = (string)_formatReplacers[ replacerKey];
               }
             }
             if (arg is IFormattable)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Runtime.Remoting.Contexts;
 
 namespace MelbeMex.Sys.GPS
 {
@@ -665,7 +664,7 @@ namespace MelbeMex.Sys.GPS
             {
                 // Characters 3 to 5 hold the sentence type after "$" and a two-letter talker, so
                 // "$GNRMC" is also accepted here, but only "GP" sentences are dispatched later.
-                string code = NMEAString.Substring(3, 3); ;
+                string code = NMEAString.Substring(3, 3);
                 result = _validNMEA.IndexOf(code) >= 0;
             }
             return result;
@@ -688,11 +687,11 @@ namespace MelbeMex.Sys.GPS
                     string checkSumValue = NMEAString.Substring(starCharPos + 1,
                         NMEAString.Length - starCharPos - 1);
 
-                    int l = CalculateNMEACheckSum(NMEAString.Substring(0, starCharPos));
+                    int calculatedCheckSum = CalculateNMEACheckSum(NMEAString.Substring(0, starCharPos));
                     // Hex digits after '*' are parsed; a trailing CR, extra text or an empty field
                     // makes the conversion throw, which returns false.
-                    int r = Convert.ToInt32("0x" + checkSumValue, 16);
-                    return l == r;
+                    int receivedCheckSum = Convert.ToInt32("0x" + checkSumValue, 16);
+                    return calculatedCheckSum == receivedCheckSum;
                 }
                 else
                 {

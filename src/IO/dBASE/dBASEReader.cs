@@ -106,14 +106,14 @@ namespace MelbeMex.Sys.IO.dBASE
                 
                 fieldDef.Name = System.Text.Encoding.ASCII.GetString(fieldName, 0, cnt);
 
-                string fieldName1 = fieldDef.Name;
-                int cnt1 = 1;
-                while( _fields.FieldExists(fieldName1) )
+                string uniqueName = fieldDef.Name;
+                int duplicateCount = 1;
+                while( _fields.FieldExists(uniqueName) )
                 {
-                    fieldName1 = string.Format( "{0}({1})", fieldDef.Name, cnt1++);
+                    uniqueName = string.Format( "{0}({1})", fieldDef.Name, duplicateCount++);
                 }
                 
-                fieldDef.Name = fieldName1;
+                fieldDef.Name = uniqueName;
 
                 char dataType = (char) _stream.ReadByte();
                 _stream.ReadByte();

@@ -67,7 +67,7 @@ namespace MelbeMex.Sys.Services.Timezone
                 {
                     if (_timeZonesByID == null)
                     {
-                        Dictionary<int, TimezoneImpl> timeZone = new Dictionary<int, TimezoneImpl>();
+                        Dictionary<int, TimezoneImpl> timeZonesByID = new Dictionary<int, TimezoneImpl>();
                         _timeZonesByName = new Dictionary<string, TimezoneImpl>();
                         XmlDocument doc = LoadDocument();
                         // Only direct "Timezone" children of the root are read.
@@ -95,15 +95,15 @@ namespace MelbeMex.Sys.Services.Timezone
                                 }
                             }
 
-                            TimezoneImpl t = new TimezoneImpl(
+                            TimezoneImpl timezone = new TimezoneImpl(
                                 id,
                                 node.Attributes.GetNamedItem("Name").Value,
                                 Convert.ToInt32(node.Attributes.GetNamedItem("Offset").Value),
                                 daylight);
-                            timeZone.Add(id, t);
-                            _timeZonesByName.Add(t.Name, t);
+                            timeZonesByID.Add(id, timezone);
+                            _timeZonesByName.Add(timezone.Name, timezone);
                         }
-                        _timeZonesByID = timeZone;
+                        _timeZonesByID = timeZonesByID;
 
                     }
                 }
